@@ -1,5 +1,7 @@
 internal partial class Module1
 {
+    internal static bool tseAvailable;
+
     internal static bool tse_isavailable()
     {
         return tseAvailable;

@@ -5,6 +5,8 @@ internal partial class Module1
     [DllImport("kernel32.dll", SetLastError = true)]
     private static extern unsafe int SetEvent(void* hEvent);
 
+    internal static unsafe void* clockEvent;
+
     internal static int clock_daysinmonth(int y, int m)
     {
         // Bits 0 and 3 of m pick the 31-day months: odd months up to 7 and even months from 8.

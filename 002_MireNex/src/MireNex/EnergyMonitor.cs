@@ -50,6 +50,30 @@ namespace MireNex
         {
             return Module1.energy_isavailable();
         }
+        /// <summary>
+        /// Reads what the device has sent, then returns one Sensor for each slot of the native
+        /// table; empty before Init and after Free.
+        /// </summary>
+        public unsafe Sensor[] Query()
+        {
+            Module1.tseuart_receive();
+            if (Module1.energy_sensors == null)
+            {
+                return new Sensor[0];
+            }
+            Sensor[] sensors = new Sensor[Module1.ENERGY_SENSORS];
+            for (int i = 0; i < sensors.Length; i++)
+            {
+                Module1.energy_sensor_s* s = &Module1.energy_sensors[i];
+                sensors[i] = new Sensor();
+                sensors[i].valid = s->addr != -1;
+                sensors[i].addr = s->addr;
+                sensors[i].model = s->model;
+                sensors[i].currentAmps = s->currentvalid != 0 ? s->current : 0;
+                sensors[i].accumulatedAmps = s->accumulatedvalid != 0 ? s->accumulated : 0;
+            }
+            return sensors;
+        }
         public void SetCollectHistory(bool enable)
         {
             Module1.energy_collecthistory(enable);
