@@ -2,9 +2,6 @@ namespace MireNex
 {
     public class Sensor
     {
-        public Sensor()
-        {
-        }
         public bool valid;
         public int addr;
         public int model;
@@ -13,21 +10,15 @@ namespace MireNex
     }
     public class History
     {
-        public History()
-        {
-        }
         public bool valid;
         public int addr;
         public int model;
         public double currentAmps;
         public int tariffRate;
-        public global::System.DateTime dateTime;
+        public System.DateTime dateTime;
     }
     public class EnergyMonitor
     {
-        public EnergyMonitor()
-        {
-        }
         /// <summary>
         /// Returns the native driver's result unchanged; false signals the device link did not
         /// start.
