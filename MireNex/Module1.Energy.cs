@@ -39,7 +39,7 @@ internal partial class Module1
     {
         byte* raw = (byte*)s;
 
-        *(int*)raw = -1;
+        s->addr = -1;
 
         // Clears two bytes in each of 20 entries spaced 40 bytes apart, starting at offsets 8 and
         // 808.
@@ -49,8 +49,8 @@ internal partial class Module1
             raw[8 + i * 40] = 0;
         }
 
-        raw[1688] = 0;
-        raw[1648] = 0;
+        s->accumulatedvalid = 0;
+        s->currentvalid = 0;
     }
 
     /// <summary>

@@ -124,8 +124,7 @@ internal partial class Module1
 
             while(len-- != 0 && result)
             {
-                byte b = (byte)(*buff);
-                result = serial_tx(h, b, false, false);
+                result = serial_tx(h, (byte)*buff, false, false);
                 buff++;
             }
 
@@ -147,14 +146,14 @@ internal partial class Module1
     {
         // Reads the first byte before checking len, so len must be at least 1; with len 0 the loop
         // counter goes negative and never stops.
-        byte ret = (byte)(*buff);
+        byte ret = (byte)*buff;
 
         buff++;
         len--;
 
         while(len-- != 0)
         {
-            ret ^= (byte)(*(buff));
+            ret ^= (byte)*buff;
             buff++;
         }
 
