@@ -60,13 +60,13 @@ namespace owl
                     if (s.valid)
                     {
                         result += ",";
-                        result += string.Format("{0},{1}", s.addr.ToString(), s.currentAmps.ToString());
+                        result += string.Format("{0},{1}", s.addr, s.currentAmps);
                         count++;
                     }
                 }
                 // The count is only known after the loop, so it goes in front; two valid sensors
                 // give "2,addr1,amps1,addr2,amps2", and none gives "0".
-                result = string.Format("{0}", count.ToString()) + result;
+                result = count.ToString() + result;
             }
             return result;
         }
